@@ -185,8 +185,8 @@ namespace Wikipedia
 		{
 			try
 			{
-				AWikipediaFile		= Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Wikipedia.wi";
-				AWikipediaDirectory	= Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\HTML\\";
+				AWikipediaFile		= Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\Wikipedia.wi";
+				AWikipediaDirectory	= Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\HTML\\";
 
 				if (!Directory.Exists(AWikipediaDirectory))
 				{
