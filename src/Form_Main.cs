@@ -196,13 +196,14 @@ namespace Wikipedia
 				{
 					MessageBox.Show("Wikipedia database file Wikipedia.wi does not exists!", "Critical Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					Application.Exit();
+					return;
 				}
 
 				// The full cleanup at start-up also clears search.html and pages left from an
 				// earlier run.
 				wikipedia_cleanup(true);
 
-				AWikipediaFileStream	= new FileStream(AWikipediaFile, FileMode.Open);
+				AWikipediaFileStream	= new FileStream(AWikipediaFile, FileMode.Open, FileAccess.Read);
 
 				// Eight uint counts start at 220 and end at 252, the offset every section below is
 				// measured from. Their read order must match the file.
@@ -372,8 +373,7 @@ namespace Wikipedia
 			
 			string					ADestinationFile	= AWikipediaDirectory + Page;
 			
-			// Any failure here is swallowed, and the browser is still sent to the destination
-			// path.
+			// Any failure here is reported, and the browser stays where it is.
 			try
 			{
 				uint							uLocation;
@@ -398,9 +398,11 @@ namespace Wikipedia
 				// Page bodies are LZMA-compressed, while images are copied out as stored.
 				ABuf			=  SevenZipHelper.Decompress(ABuf);
 
-				FileStream		AFileOutDatabase = new FileStream(ADestinationFile, FileMode.Create);
-				AFileOutDatabase.Write(ABuf, 0, ABuf.Length);
-				AFileOutDatabase.Close();
+				using (FileStream	AFileOutDatabase = new FileStream(ADestinationFile, FileMode.Create))
+				{
+					AFileOutDatabase.Write(ABuf, 0, ABuf.Length);
+					AFileOutDatabase.Close();
+				}
 
 				
 				wikipedia_message("Searching images...");
@@ -411,6 +413,9 @@ namespace Wikipedia
 			}
 			catch
 			{
+				wikipedia_message("");
+				MessageBox.Show("Could not open " + Page, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
 			}
 
 			wikipedia_message("Displaying content...");
@@ -464,9 +469,11 @@ namespace Wikipedia
 					
 							bBuf					= AWikipediaReader.ReadBytes((int)(uPozEnd - uPozStart));
 
-							FileStream			AFileOutImage = new FileStream(AWikipediaDirectory + sImgSrc + ".jpg", FileMode.Create);
-							AFileOutImage.Write(bBuf, 0, bBuf.Length);
-							AFileOutImage.Close();
+							using (FileStream	AFileOutImage = new FileStream(AWikipediaDirectory + sImgSrc + ".jpg", FileMode.Create))
+							{
+								AFileOutImage.Write(bBuf, 0, bBuf.Length);
+								AFileOutImage.Close();
+							}
 						}
 					}
 				}
@@ -686,7 +693,8 @@ namespace Wikipedia
 				
 				sNav	= sNav.Substring(0, iPoz);
 				
-				iPoz	= sNav.IndexOf(" ");
+				// The form sends a space as '+'.
+				iPoz	= sNav.IndexOfAny(new char[] { ' ', '+' });
 				if (iPoz > 0)
 				{
 					MessageBox.Show("Please enter your keyword without spaces.");
