@@ -390,9 +390,7 @@ namespace Wikipedia
 				uLocationNext	= AWikipediaReader.ReadUInt32();
 				AWikipediaFileStream.Seek(uBeforePageBody + uLocation, SeekOrigin.Begin);
 				
-				byte[]			ABuf	= new byte[uLocationNext - uLocation];
-
-				ABuf			= AWikipediaReader.ReadBytes((int)(uLocationNext - uLocation));
+				byte[]			ABuf	= AWikipediaReader.ReadBytes((int)(uLocationNext - uLocation));
 
 				wikipedia_message("Uncompressing file...");
 				// Page bodies are LZMA-compressed, while images are copied out as stored.
@@ -407,9 +405,6 @@ namespace Wikipedia
 				
 				wikipedia_message("Searching images...");
 				wikipedia_downloadimages(ABuf);
-				
-				// Drops the reference to the decompressed page before display.
-				ABuf	= Encoding.UTF8.GetBytes ("a");
 			}
 			catch
 			{
@@ -497,16 +492,12 @@ namespace Wikipedia
 				string				ABuffer	= "";
 				AInput					= AWikipediaReader.ReadBytes ((int)cTitleL);
 				ABuffer					= Encoding.UTF8.GetString(AInput, 0, AInput.Length);
-				AInput					= Encoding.UTF8.GetBytes ("a");
 				List_Titles			= ABuffer.Split('`');
-                ABuffer					= "";
 
                 AWikipediaFileStream.Seek(252 + cTitleL, SeekOrigin.Begin);
 				AInput					= AWikipediaReader.ReadBytes ((int)cKeyL);
 				ABuffer					= Encoding.UTF8.GetString(AInput, 0, AInput.Length);
-				AInput					= Encoding.UTF8.GetBytes ("a");
 				List_Keywords			= ABuffer.Split('`');
-                ABuffer					= "";
 			}
 			bInitializated	= true;
 
@@ -567,7 +558,7 @@ namespace Wikipedia
 				
 						uPozS					= AWikipediaReader.ReadUInt32();
 						uPozF					= AWikipediaReader.ReadUInt32();
-						AWikipediaFileStream.Seek((long)(uBeforeKeyBody + uPozS), SeekOrigin.Begin);
+						AWikipediaFileStream.Seek(uBeforeKeyBody + uPozS, SeekOrigin.Begin);
 				
 						// Each hit is a two-byte page number whose title sits one place later in
 						// List_Titles, so page 7 shows List_Titles[8]. Every matching list
@@ -753,7 +744,7 @@ namespace Wikipedia
 		{
 			Random									AR	= new Random();
 			// Draws page numbers 1 to cHTM - 1, so page 0 is never picked.
-			int										iPg	= (int)AR.Next(1, (int)cHTM);
+			int										iPg	= AR.Next(1, (int)cHTM);
 			wikipedia_navigate(iPg + ".htm");
 		}
 
