@@ -382,9 +382,9 @@ namespace Wikipedia
 				// Page names are the article number plus ".htm". For "123.htm" the offset pair is
 				// read at uBeforePageHead + 492, and the gap between the two offsets is the
 				// compressed length.
-				int								uPageNr	= int.Parse(Page.Substring(0, Page.Length - 4));
+				int								iPageNr	= int.Parse(Page.Substring(0, Page.Length - 4));
 
-				AWikipediaFileStream.Seek(uBeforePageHead + (uPageNr) * 4, SeekOrigin.Begin);
+				AWikipediaFileStream.Seek(uBeforePageHead + iPageNr * 4, SeekOrigin.Begin);
 				
 				uLocation		= AWikipediaReader.ReadUInt32();
 				uLocationNext	= AWikipediaReader.ReadUInt32();
@@ -396,10 +396,10 @@ namespace Wikipedia
 				// Page bodies are LZMA-compressed, while images are copied out as stored.
 				ABuf			=  SevenZipHelper.Decompress(ABuf);
 
-				using (FileStream	AFileOutDatabase = new FileStream(ADestinationFile, FileMode.Create))
+				using (FileStream	AFileOutPage = new FileStream(ADestinationFile, FileMode.Create))
 				{
-					AFileOutDatabase.Write(ABuf, 0, ABuf.Length);
-					AFileOutDatabase.Close();
+					AFileOutPage.Write(ABuf, 0, ABuf.Length);
+					AFileOutPage.Close();
 				}
 
 				
